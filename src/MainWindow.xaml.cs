@@ -1,0 +1,33 @@
+using System.Windows;
+using System.Windows.Controls; // DataGrid, DataGridRow 등을 위해 추가
+using System.Windows.Input;    // MouseButtonEventArgs 등을 위해 추가
+using Chicklist.ViewModels;
+using Chicklist.Models;
+
+namespace Chicklist
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        // 1. 이미 선택된 행을 다시 클릭 시 선택 해제 로직
+        private void ProjectList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var dataGrid = sender as DataGrid;
+            if (dataGrid == null || dataGrid.SelectedItem == null) return;
+
+            var source = e.OriginalSource as System.Windows.DependencyObject;
+            var dataGridRow = FindVisualParent<DataGridRow>(source);
+
+            // 클릭한 행이 현재 선택된 행이면 선택 해제
+            if (dataGridRow != null && dataGridRow.IsSelected && dataGridRow.DataContext == dataGrid.SelectedItem)
+            {
+                dataGrid.SelectedItem = null;
+                e.Handled = true;
+            }
+        }
+    }
+}
