@@ -29,5 +29,13 @@ namespace Chicklist
                 e.Handled = true;
             }
         }
+
+        // 시각 트리에서 지정한 형식의 부모 요소를 찾음
+        private static T? FindVisualParent<T>(DependencyObject? child) where T : DependencyObject
+        {
+            while (child != null && child is not T)
+                child = System.Windows.Media.VisualTreeHelper.GetParent(child);
+            return child as T;
+        }
     }
 }

@@ -124,6 +124,7 @@ namespace Chicklist.ViewModels
                 _repo.SaveDongList(CurrentProject.ProjectId, CurrentProject.Dongs);
                 SelectedDong = null;
                 UpdateDongCount();
+                RequestRefreshDongs?.Invoke();
                 RequestMessage?.Invoke("삭제되었습니다. (저장 버튼을 누르면 최종 반영됩니다.)");
             }
         }

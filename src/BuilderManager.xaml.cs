@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Chicklist
+{
+    public partial class BuilderManager : Window
+    {
+        public BuilderManager(int projectId)
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Chicklist
+{
+    public partial class CLTradeItemSelectWindow : Window
+    {
+        public CLTradeItemSelectWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

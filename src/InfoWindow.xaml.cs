@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Chicklist
+{
+    public partial class InfoWindow : Window
+    {
+        public InfoWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
