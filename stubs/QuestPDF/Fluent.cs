@@ -100,7 +100,7 @@ public sealed class TextSpanDescriptor
     internal TextSpanDescriptor(SpanKind kind, string text)
     {
         Kind = kind;
-        Text = text;
+        Text = text ?? "";
     }
 
     internal SpanKind Kind { get; }
@@ -199,7 +199,9 @@ public static class DocumentExtensions
     /// <summary>문서를 PDF 파일로 저장한다.</summary>
     public static void GeneratePdf(this IDocument document, string filePath)
     {
-        using var stream = File.Create(filePath);
+        // 끝까지 만든 뒤에 파일로 쓴다 (도중에 실패하면 파일을 남기지 않음)
+        using var stream = new MemoryStream();
         Renderer.Render(document, stream);
+        File.WriteAllBytes(filePath, stream.ToArray());
     }
 }

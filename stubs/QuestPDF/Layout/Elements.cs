@@ -287,6 +287,8 @@ internal sealed class TableElement : Element
     public List<TableCell> Cells { get; } = new();
     private int _rowCount = -1;
     private int _firstRow; // 아직 그리지 않은 첫 행
+    private float[]? _heights;
+    private float _heightsWidth;
 
     public override void Reset()
     {
@@ -338,6 +340,9 @@ internal sealed class TableElement : Element
 
     private float[] RowHeights(float[] x, RenderContext ctx)
     {
+        // 셀은 높이 제한 없이 재므로 같은 너비면 결과가 같다: 너비별로 한 번만 계산
+        if (_heights != null && _heightsWidth == x[^1])
+            return _heights;
         var heights = new float[_rowCount];
         float CellHeight(TableCell c) =>
             c.Measure(new SKSize(x[c.Column + c.ColumnSpan] - x[c.Column], float.PositiveInfinity), ctx).Height;
@@ -354,7 +359,8 @@ internal sealed class TableElement : Element
                 for (int r = cell.Row; r < cell.Row + cell.RowSpan; r++)
                     heights[r] += missing / cell.RowSpan;
         }
-        return heights;
+        _heightsWidth = x[^1];
+        return _heights = heights;
     }
 
     /// <summary>_firstRow부터 주어진 높이에 들어가는 행의 끝(제외) 번호.</summary>

@@ -75,7 +75,7 @@ internal static class Renderer
                     ctx.Force = true;
                     plan = set.ContentSlot.Measure(content.Size, ctx);
                     ctx.Canvas?.Save();
-                    ctx.Canvas?.ClipRect(content);
+                    ctx.Canvas?.ClipRect(SKRect.Inflate(content, 2, 0)); // 가장자리 테두리 선은 보이게
                     set.ContentSlot.Draw(content, ctx);
                     ctx.Canvas?.Restore();
                     ctx.Force = false;

@@ -164,7 +164,7 @@ internal sealed class TextElement : Element
             var style = span.Style.Over(ctx.Style);
             float size = style.Size ?? 12;
             bool bold = style.Bold ?? false;
-            float spacing = (style.Spacing ?? 0) * size;
+            float spacing = style.Spacing ?? 0; // 글자 간격(pt)
             var baseFont = ctx.Fonts.Font(ctx.Fonts.Typeface(style.Family, bold), size);
             firstFont ??= baseFont;
             var content = span.Kind switch
