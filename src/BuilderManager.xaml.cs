@@ -1,3 +1,4 @@
+using Chicklist.ViewModels;
 using System.Windows;
 
 namespace Chicklist
@@ -7,6 +8,7 @@ namespace Chicklist
         public BuilderManager(int projectId)
         {
             InitializeComponent();
+            this.DataContext = new BuilderManagerViewModel(projectId);
         }
     }
 }
