@@ -173,7 +173,7 @@ namespace Chicklist.ViewModels
         var supervisor = supDa.GetSupervisorByProjectId(SelectedProject.ProjectId) ?? new Models.SupervisorsModel { SupervisorName = "-", LicenseNumber = "-" };
 
         var disciplineDataAccess = new Data.DisciplineSupervisorDataAccess("checklist.db");
-        var disciplineSupervisors = disciplineDataAccess.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId);
+        var disciplineSupervisors = disciplineDataAccess.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId).Where(d => !d.IsDeleted).ToList();
 
         var contractorRepo = new Data.ContractorRepository("checklist.db");
         var contractor = contractorRepo.GetContractorsByProject(SelectedProject.ProjectId).FirstOrDefault() 
