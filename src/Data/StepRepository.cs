@@ -175,37 +175,3 @@ WHERE ProjectId = @ProjectId AND DocumentSeq = @DocumentSeq AND IsDeleted = 0;",
         }
     }
 }
-
-namespace Chicklist.Models
-{
-    // 단계별 체크리스트 차수 (목록 표시용)
-    public class StepRoundModel
-    {
-        public int DocumentSeq { get; set; }
-        public string DocumentNumber { get; set; } = "";
-        public int StageNameId { get; set; }
-        public string StageName { get; set; } = "";
-        public DateTime? PeriodStart { get; set; }
-        public DateTime? PeriodEnd { get; set; }
-        public int ItemCount { get; set; }
-        public string PeriodText => $"{PeriodStart:yyyy-MM-dd} ~ {PeriodEnd:yyyy-MM-dd}";
-    }
-
-    // 차수의 점검 행 (결과: 1 적합 / 0 부적합 / null 미점검)
-    public class StepRowModel
-    {
-        public int CLStepId { get; set; }
-        public int ChecklistItemStepId { get; set; }
-        public string ReviewCategory { get; set; } = "";
-        public string ReviewDetail { get; set; } = "";
-        public string WorkTypeName { get; set; } = "";
-        public int? IsCompliant { get; set; }
-        public string ActionRequired { get; set; } = "";
-
-        public string ResultText
-        {
-            get => IsCompliant switch { 1 => "적합", 0 => "부적합", _ => "" };
-            set => IsCompliant = value switch { "적합" => 1, "부적합" => 0, _ => null };
-        }
-    }
-}
