@@ -1323,6 +1323,68 @@ WHERE ci.SupervisionTypeId = @svId
             return list;
         }
 
+        /// <summary>일지의 날씨, 특이사항, 지적사항 및 조치 수정</summary>
+        public bool UpdateSupervisionLogContent(int logId, string weather, string specialNote, string issueAndAction)
+        {
+            using (var conn = new SqliteConnection(_connectionString))
+            {
+                conn.Open();
+                string sql = @"UPDATE SupervisionLog SET Weather = @weather, SpecialNote = @note, IssueAndAction = @issue,
+                                   UpdatedAt = datetime('now', 'localtime') WHERE LogId = @logId";
+                using (var cmd = new SqliteCommand(sql, conn))
+                {
+                    cmd.Parameters.AddWithValue("@weather", weather ?? "");
+                    cmd.Parameters.AddWithValue("@note", specialNote ?? "");
+                    cmd.Parameters.AddWithValue("@issue", issueAndAction ?? "");
+                    cmd.Parameters.AddWithValue("@logId", logId);
+                    return cmd.ExecuteNonQuery() > 0;
+                }
+            }
+        }
+
+        /// <summary>일지의 직접 입력 항목 저장: 기존 행은 삭제 처리하고 주어진 행을 새로 넣음 (한 트랜잭션)</summary>
+        public bool SaveUserTrades(int logId, List<SupervisionLogEditViewModel.UserTradeModel> rows)
+        {
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            using (var conn = new SqliteConnection(_connectionString))
+            {
+                conn.Open();
+                using (var transaction = conn.BeginTransaction())
+                {
+                    try
+                    {
+                        using (var cmd = new SqliteCommand("UPDATE UserCLTrade SET IsDeleted = 1 WHERE LogId = @logId AND IsDeleted = 0", conn, transaction))
+                        {
+                            cmd.Parameters.AddWithValue("@logId", logId);
+                            cmd.ExecuteNonQuery();
+                        }
+
+                        foreach (var row in rows ?? new List<SupervisionLogEditViewModel.UserTradeModel>())
+                        {
+                            using (var cmd = new SqliteCommand(@"INSERT INTO UserCLTrade (LogId, DisciplineAndSub, WorkAndCategory, ReviewDetail, IsDeleted, CreatedAt)
+                                                                VALUES (@logId, @disc, @work, @detail, 0, @today)", conn, transaction))
+                            {
+                                cmd.Parameters.AddWithValue("@logId", logId);
+                                cmd.Parameters.AddWithValue("@disc", row.DisciplineAndSub ?? "");
+                                cmd.Parameters.AddWithValue("@work", row.WorkAndCategory ?? "");
+                                cmd.Parameters.AddWithValue("@detail", row.ReviewDetail ?? "");
+                                cmd.Parameters.AddWithValue("@today", today);
+                                cmd.ExecuteNonQuery();
+                            }
+                        }
+
+                        transaction.Commit();
+                        return true;
+                    }
+                    catch
+                    {
+                        transaction.Rollback();
+                        return false;
+                    }
+                }
+            }
+        }
+
         public List<string> GetWeatherList()
         {
             var list = new List<string>();
