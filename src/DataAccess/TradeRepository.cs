@@ -1038,7 +1038,7 @@ WHERE t.ProjectId = @pId
                 EXISTS (SELECT 1 FROM CLTrade WHERE ProjectId = @projectId AND DisciplineId = d.DisciplineId AND (SubDisciplineId IS NULL OR SubDisciplineId = 0) AND IsDeleted = 0)
         END AS HasData
     FROM MainDiscipline m
-    LEFT JOIN ChecklistItemTrade ct ON m.MainDisciplineId = ct.MainDisciplineId
+    LEFT JOIN ChecklistItemTrade ct ON m.MainDisciplineId = ct.MainDisciplineId AND ct.IsDeleted = 0
     LEFT JOIN Discipline d ON ct.DisciplineId = d.DisciplineId
     LEFT JOIN SubDiscipline sd ON ct.SubDisciplineId = sd.SubDisciplineId
     WHERE m.IsDeleted = 0 

@@ -36,6 +36,11 @@ public class ItemManagerTests
         Assert.Equal("구조", main.Name);
         Assert.Equal("방수공사", Assert.Single(main.SubItems).Name);
         Assert.Equal("거푸집", Assert.Single(main.SubItems[0].SubItems).Name);
+
+        vm.SelectedTradeItem = vm.TradeItems[0]; // 삭제한 항목의 공종은 트리에서 빠짐
+        vm.DeleteTradeItemCommand.Execute(null);
+        vm.SaveAll();
+        Assert.All(new TradeRepository("checklist.db").GetTradeTreeMastersWithCount(0), t => Assert.Empty(t.SubItems));
     }
 
     [Fact]
