@@ -96,7 +96,23 @@ namespace Chicklist.ViewModels
             if (window != null) window.DialogResult = false;
         }
 
-        public class LinkedTradeDto { public string DisciplineDisplay { get; set; } = ""; public string CheckItemName { get; set; } = ""; public string CheckResult { get; set; } = ""; public int CLTradeId { get; set; } public string WorkType { get; set; } = ""; public int DongId { get; set; } }
-        public class UserTradeModel { public string DisciplineAndSub { get; set; } = ""; public string WorkAndCategory { get; set; } = ""; public string ReviewDetail { get; set; } = ""; }
+        // 일지에 연결된 공종별 점검 항목 (TradeRepository.GetLinkedTrades)
+        public class LinkedTradeDto
+        {
+            public string DisciplineDisplay { get; set; } = "";
+            public string CheckItemName { get; set; } = "";
+            public string CheckResult { get; set; } = "";
+            public int CLTradeId { get; set; }
+            public string WorkType { get; set; } = "";
+            public int DongId { get; set; }
+        }
+
+        // 일지에 직접 입력한 항목 (UserCLTrade)
+        public class UserTradeModel
+        {
+            public string DisciplineAndSub { get; set; } = "";
+            public string WorkAndCategory { get; set; } = "";
+            public string ReviewDetail { get; set; } = "";
+        }
     }
 }
