@@ -47,7 +47,8 @@ namespace Chicklist.Data
                 
                 (SELECT ResponsiblePerson FROM Supervisors 
                  WHERE ProjectId = @ProjectId AND IsDeleted = 0 
-                 ORDER BY Id LIMIT 1) AS TotalSupervisor             -- 23
+                 ORDER BY Id LIMIT 1) AS TotalSupervisor,            -- 23
+                t.DisciplineId, t.SubDisciplineId                    -- 24~25
 
             FROM CLTrade t
             JOIN ChecklistItemTrade ct ON t.ChecklistItemTradeId = ct.ItemId
@@ -94,7 +95,8 @@ namespace Chicklist.Data
 
                                 // 프로젝트 고정 데이터 매핑
                                 ContractorResponsiblePerson = reader.IsDBNull(22) ? "정보 없음" : reader.GetString(22),
-                                TotalSupervisorName = reader.IsDBNull(23) ? "정보 없음" : reader.GetString(23)
+                                TotalSupervisorName = reader.IsDBNull(23) ? "정보 없음" : reader.GetString(23),
+                                DisciplineId = reader.GetInt32(24), SubDisciplineId = reader.GetInt32(25)
                             });
                         }
                     }
@@ -171,7 +173,8 @@ SELECT
     t.ContractorInspectionDate, -- 23 [점검일]
     t.SupervisorInspectionDate, -- 24 [점검일]
     t.DisciplineManagerName,    -- 25 [공종별시공책임자 성함]
-    t.DisciplineSupervisorName  -- 26 [건축사보 성함]
+    t.DisciplineSupervisorName, -- 26 [건축사보 성함]
+    t.DocumentSeq               -- 27
 FROM CLTrade t
 JOIN ChecklistItemTrade ct ON t.ChecklistItemTradeId = ct.ItemId
 LEFT JOIN MainDiscipline m ON ct.MainDisciplineId = m.MainDisciplineId
@@ -227,8 +230,9 @@ WHERE t.ProjectId = @pId
                                 SubDisciplineId = reader.IsDBNull(22) ? 0 : reader.GetInt32(22),
                                 ContractorCheckDate = reader.IsDBNull(23) ? "" : reader.GetString(23),
                                 SupervisorCheckDate = reader.IsDBNull(24) ? "" : reader.GetString(24),
-                                ContractorResponsiblePerson = reader.IsDBNull(25) ? "" : reader.GetString(25),
-                                TotalSupervisorName = reader.IsDBNull(26) ? "" : reader.GetString(26)
+                                ManagerName = reader.IsDBNull(25) ? "" : reader.GetString(25),
+                                AssistantName = reader.IsDBNull(26) ? "" : reader.GetString(26),
+                                DocumentSeq = reader.GetInt32(27)
                             };
                             list.Add(model);
                         }
