@@ -67,8 +67,9 @@ namespace Chicklist.ViewModels
             if (vm.Managers.Contains(data[0].ManagerName ?? "")) vm.SelectedManager = data[0].ManagerName!;
             if (vm.Assistants.Contains(data[0].AssistantName ?? "")) vm.SelectedAssistant = data[0].AssistantName!;
 
-            var win = new CLTradeInput(vm) { Owner = window };
-            if (win.ShowDialog() == true) LoadSheets();
+            // 창 안에서 항목 삭제는 바로 반영되므로 저장하지 않고 닫아도 다시 불러온다
+            new CLTradeInput(vm) { Owner = window }.ShowDialog();
+            LoadSheets();
         }
 
         [RelayCommand]

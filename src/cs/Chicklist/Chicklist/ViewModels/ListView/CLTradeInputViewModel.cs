@@ -274,6 +274,7 @@ namespace Chicklist.ViewModels
                             DisciplineName = SelectedDisciplineName,
                             ContentCategoryName = master.ContentCategoryName,
                             ReviewDetail = master.ReviewDetail,
+                            ResultStatus = master.ResultStatus, // 마스터 항목은 적합(1)으로 시작
                             FloorInfo = FloorInfo,
                             Location = Location
                         });
