@@ -87,6 +87,9 @@ namespace Chicklist
             // XAML에서 생성된 CollectionViewSource를 조회하여 새로고침
             if (this.Resources["ActiveDongs"] is CollectionViewSource activeDongs)
             {
+                // 셀 편집 중(EditItem)에는 Refresh 가 예외를 내므로 편집을 먼저 확정 (잘못된 값이면 취소)
+                if (!DongGrid.CommitEdit(DataGridEditingUnit.Row, true))
+                    DongGrid.CancelEdit(DataGridEditingUnit.Row);
                 activeDongs.View.Refresh();
             }
         }

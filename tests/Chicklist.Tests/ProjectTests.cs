@@ -53,6 +53,23 @@ public class ProjectTests
     }
 
     [Fact]
+    public void New_project_keeps_buildings_left_after_removal_before_first_save()
+    {
+        TestDb.Fresh();
+        var messages = new List<string>();
+        var vm = Hooked(messages);
+        for (int i = 0; i < 3; i++) vm.AddDongCommand.Execute(null);
+        vm.SelectedDong = vm.CurrentProject.Dongs[1];
+        vm.RemoveDongCommand.Execute(null);
+        vm.CurrentProject.ProjectName = "Tower";
+        vm.SaveAllCommand.Execute(null);
+
+        var loaded = Hooked(messages, vm.CurrentProject.ProjectId).CurrentProject;
+        Assert.Equal(new[] { "1동", "3동" }, loaded.Dongs.Select(d => d.DongName));
+        Assert.Equal(2, new ProjectRepository("checklist.db").LoadProjectList().Single().DongCount);
+    }
+
+    [Fact]
     public void Save_without_name_warns_and_writes_nothing()
     {
         TestDb.Fresh();

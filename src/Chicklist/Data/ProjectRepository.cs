@@ -196,6 +196,7 @@ namespace Chicklist.Data
                                     cmd.Transaction = transaction;
                                     cmd.CommandText = @"
                             UPDATE DongInfo SET
+                                ProjectId = @ProjectId,
                                 DongName = @DongName,
                                 BasementFloors = @BasementFloors,
                                 GroundFloors = @GroundFloors,
@@ -204,6 +205,7 @@ namespace Chicklist.Data
                             WHERE DongId = @DongId;
                         ";
                                     cmd.Parameters.Add("@DongId", SqliteType.Integer).Value = dong.DongId;
+                                    cmd.Parameters.Add("@ProjectId", SqliteType.Integer).Value = projectId;
                                     cmd.Parameters.Add("@DongName", SqliteType.Text).Value = dong.DongName ?? "";
                                     cmd.Parameters.Add("@BasementFloors", SqliteType.Integer).Value = dong.BasementFloors;
                                     cmd.Parameters.Add("@GroundFloors", SqliteType.Integer).Value = dong.GroundFloors;
