@@ -262,4 +262,6 @@ INSERT INTO Discipline (DisciplineName) VALUES ('철근콘크리트공사'), ('�
 INSERT INTO SubDiscipline (SubDisciplineName) VALUES ('철근'), ('거푸집'), ('콘크리트');
 INSERT INTO ContentCategory (ContentCategoryName) VALUES ('자재'), ('시공'), ('안전');
 INSERT INTO StageName (StageName) VALUES ('착공'), ('기초'), ('골조'), ('마감'), ('준공');
+-- 기본 설정 (문서번호 사용)
+INSERT INTO Setup (UseDocumentNumber) VALUES (1);
 INSERT INTO WeatherInfo (SkyCondition) VALUES ('맑음'), ('흐림'), ('비'), ('눈');

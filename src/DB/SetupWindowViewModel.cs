@@ -57,7 +57,7 @@ namespace Chicklist.ViewModels
         }
         [ObservableProperty] private ObservableCollection<string> _fontList = new()
         {
-            "굴림", "맑은 고딕", "돋음", "바탕체"
+            "굴림", "맑은 고딕", "돋움", "바탕체"
         };
 
         [ObservableProperty] private string _supervisorName = "";

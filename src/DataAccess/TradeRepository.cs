@@ -1432,12 +1432,13 @@ DistinctSubDisciplines AS (
 ),
 LogLocationInfo AS (
     SELECT 
-        SupervisionLogId AS LogId,
-        GROUP_CONCAT(DISTINCT FloorInfo) AS Floors,
-        GROUP_CONCAT(DISTINCT Location) AS Locations
-    FROM SupervisionLogCLTrade
-    WHERE IsDeleted = 0
-    GROUP BY SupervisionLogId
+        slc.SupervisionLogId AS LogId,
+        GROUP_CONCAT(DISTINCT slc.FloorInfo) AS Floors,
+        GROUP_CONCAT(DISTINCT slc.Location) AS Locations
+    FROM SupervisionLogCLTrade slc
+    JOIN CLTrade ct ON slc.CLTradeId = ct.CLTradeId AND ct.IsDeleted = 0
+    WHERE slc.IsDeleted = 0
+    GROUP BY slc.SupervisionLogId
 )
 SELECT 
     sl.LogId, sl.IssuedDate, sl.Weather, sl.SpecialNote,

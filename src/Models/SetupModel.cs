@@ -13,7 +13,7 @@ namespace Chicklist.Models
         public string? TradeSupervisionLogFont { get; set; }
         public string? TradeChecklistFont { get; set; }
         public string? FontName_DailySupervisionLog { get; set; }
-        public int UseDocumentNumber { get; set; }
+        public int UseDocumentNumber { get; set; } = 1;
         public string? DocumentNumberPrefix { get; set; }
         public byte[]? SignatureImage { get; set; }
         public string? SignatureFileName { get; set; }

@@ -10,20 +10,15 @@ public class SettingsTests
     {
         TestDb.Fresh();
         var repo = new SetupRepository("checklist.db");
-        Assert.Null(repo.LoadSetup());
-
-        // SetupWindowViewModel.Save 와 같은 방식: 불러온 객체(없으면 새 객체)에 값을 넣어 저장
-        var setup = new SetupModel
-        {
-            SupervisorName = "Kim", LicenseNumber = "L-1",
-            FontName_SummaryReport = "F1", StepSupervisionLogFont = "F2", StepChecklistFont = "F3",
-            TradeSupervisionLogFont = "F4", TradeChecklistFont = "F5", FontName_DailySupervisionLog = "F6",
-            UseDocumentNumber = 0, DocumentNumberPrefix = "ABC-",
-            SignatureImage = new byte[] { 1, 2, 3, 255 }, SignatureFileName = "sign.png", SignatureImageUpdatedAt = DateTime.Now
-        };
-        repo.SaveSetup(setup);
+        // SetupWindowViewModel.Save 와 같은 방식: 불러온 객체(새 DB 에는 기본 설정 행)에 값을 넣어 저장
+        var setup = repo.LoadSetup()!;
         int id = setup.SetupId;
-        Assert.True(id > 0);
+        (setup.SupervisorName, setup.LicenseNumber) = ("Kim", "L-1");
+        (setup.FontName_SummaryReport, setup.StepSupervisionLogFont, setup.StepChecklistFont) = ("F1", "F2", "F3");
+        (setup.TradeSupervisionLogFont, setup.TradeChecklistFont, setup.FontName_DailySupervisionLog) = ("F4", "F5", "F6");
+        (setup.UseDocumentNumber, setup.DocumentNumberPrefix) = (0, "ABC-");
+        (setup.SignatureImage, setup.SignatureFileName, setup.SignatureImageUpdatedAt) = (new byte[] { 1, 2, 3, 255 }, "sign.png", DateTime.Now);
+        repo.SaveSetup(setup);
 
         var loaded = repo.LoadSetup()!;
         Assert.Equal(id, loaded.SetupId);

@@ -19,5 +19,7 @@ public class StartupTests
         Assert.Equal(new[] { second, first }, list.Select(p => p.ProjectId));
         Assert.All(list, p => Assert.Equal("진행", p.Status));
         Assert.Equal(3, repo.LoadSupervisionTypeLookups().Count);
+        // 새 DB 의 기본 설정: 문서번호 사용 (TradeEntryViewModel 확인이 000 대신 001, 002 ... 를 매김)
+        Assert.Equal(1, new SetupRepository("checklist.db").LoadSetup()?.UseDocumentNumber);
     }
 }

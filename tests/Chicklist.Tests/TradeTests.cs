@@ -17,7 +17,7 @@ public class TradeTests
         project.ProjectId = projects.SaveProject(project);
         var dongs = new ObservableCollection<DongInfoModel> { new() { DongName = "A-dong", BasementFloors = 2, GroundFloors = 3 } };
         projects.SaveDongList(project.ProjectId, dongs);
-        TestDb.Exec($@"INSERT INTO Setup (DocumentNumberPrefix) VALUES ('ABC');
+        TestDb.Exec($@"UPDATE Setup SET DocumentNumberPrefix = 'ABC';
             INSERT INTO Contractors (ProjectId, ResponsiblePerson) VALUES ({project.ProjectId}, 'Ctr Park');
             INSERT INTO Supervisors (ProjectId, ResponsiblePerson) VALUES ({project.ProjectId}, 'Sup Choi');
             INSERT INTO ChecklistItemTrade (ReviewDetail, SupervisionTypeId, MainDisciplineId, DisciplineId, SubDisciplineId, WorkTypeId, ContentCategoryId)
