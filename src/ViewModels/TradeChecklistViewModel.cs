@@ -62,10 +62,7 @@ namespace Chicklist.ViewModels
             var data = _repo.GetExistingTradeData(_project.ProjectId, first.IssuedDate ?? "", first.DongId, first.DisciplineName ?? "");
             if (!data.Any()) return;
 
-            var vm = new CLTradeInputViewModel(_project, data);
-            // 저장된 담당자를 그대로 선택 (목록에 있을 때)
-            if (vm.Managers.Contains(data[0].ManagerName ?? "")) vm.SelectedManager = data[0].ManagerName!;
-            if (vm.Assistants.Contains(data[0].AssistantName ?? "")) vm.SelectedAssistant = data[0].AssistantName!;
+            var vm = new CLTradeInputViewModel(_project, data); // 저장된 담당자가 목록에 있으면 그대로 선택됨
 
             // 창 안에서 항목 삭제는 바로 반영되므로 저장하지 않고 닫아도 다시 불러온다
             new CLTradeInput(vm) { Owner = window }.ShowDialog();

@@ -290,11 +290,11 @@ namespace Chicklist.ViewModels
             {
                 Managers.Clear();
                 foreach (var m in _repo.GetDisciplineManagers(pId)) Managers.Add(m);
-                SelectedManager = Managers.FirstOrDefault();
+                SelectedManager = Managers.FirstOrDefault(m => m == TradeItems.FirstOrDefault()?.ManagerName) ?? Managers.FirstOrDefault();
 
                 Assistants.Clear();
                 foreach (var a in _repo.GetDisciplineSupervisors(pId)) Assistants.Add(a);
-                SelectedAssistant = Assistants.FirstOrDefault();
+                SelectedAssistant = Assistants.FirstOrDefault(a => a == TradeItems.FirstOrDefault()?.AssistantName) ?? Assistants.FirstOrDefault();
             }
             catch (Exception) { }
         }
