@@ -19,7 +19,7 @@ namespace Chicklist
             var dataGrid = sender as DataGrid;
             if (dataGrid == null || dataGrid.SelectedItem == null) return;
 
-            var source = e.OriginalSource as System.Windows.DependencyObject;
+            var source = e.OriginalSource as DependencyObject;
             var dataGridRow = FindVisualParent<DataGridRow>(source);
 
             // 클릭한 행이 현재 선택된 행이면 선택 해제

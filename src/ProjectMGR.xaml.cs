@@ -41,7 +41,7 @@ namespace Chicklist
 
         private void OnRequestOpenContractors(int projectId)
         {
-            var win = new Chicklist.BuilderManager(projectId) { Owner = this };
+            var win = new BuilderManager(projectId) { Owner = this };
             win.ShowDialog();
         }
         protected override void OnClosed(EventArgs e)

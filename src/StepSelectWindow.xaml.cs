@@ -25,7 +25,7 @@ namespace Chicklist
                     vm.NewPeriodEnd = calendar.SelectedDates.Max();
 
                     // 선택 후 달력에서 포커스 해제
-                    System.Windows.Input.Keyboard.ClearFocus();
+                    Keyboard.ClearFocus();
                 }
             }
         }

@@ -489,16 +489,16 @@ namespace Chicklist.Data
                         cmd.Parameters.Add("@NewStatus", SqliteType.Text).Value = newStatus;
                         cmd.Parameters.Add("@ProjectId", SqliteType.Integer).Value = projectId;
                         // 수정일자(ModifiedDate)를 현재 날짜로 업데이트
-                        cmd.Parameters.Add("@ModifiedDate", SqliteType.Text).Value = System.DateTime.Now.ToString("yyyy-MM-dd");
+                        cmd.Parameters.Add("@ModifiedDate", SqliteType.Text).Value = DateTime.Now.ToString("yyyy-MM-dd");
 
                         // 쿼리 실행 및 결과 확인
                         return cmd.ExecuteNonQuery() > 0;
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Console.WriteLine($"[DB Error] Failed to update project status for ID {projectId}. Error: {ex.Message}");
+                Console.WriteLine($"[DB Error] Failed to update project status for ID {projectId}. Error: {ex.Message}");
                 return false;
             }
         }

@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Chicklist.Data;
 using Chicklist.Models;
-using System.Collections.Generic;
 
 namespace Chicklist.ViewModels
 {

@@ -8,8 +8,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Data.Sqlite;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
@@ -165,22 +163,22 @@ namespace Chicklist.ViewModels
     {
       try
       {
-        var setupRepo = new Data.SetupRepository("checklist.db");
+        var setupRepo = new SetupRepository("checklist.db");
         var setup = setupRepo.LoadSetup();
         string fontName = setup?.FontName_SummaryReport ?? "Malgun Gothic";
 
-        var supDa = new Data.SupervisorDataAccess("checklist.db");
-        var supervisor = supDa.GetSupervisorByProjectId(SelectedProject.ProjectId) ?? new Models.SupervisorsModel { SupervisorName = "-", LicenseNumber = "-" };
+        var supDa = new SupervisorDataAccess("checklist.db");
+        var supervisor = supDa.GetSupervisorByProjectId(SelectedProject.ProjectId) ?? new SupervisorsModel { SupervisorName = "-", LicenseNumber = "-" };
 
-        var disciplineDataAccess = new Data.DisciplineSupervisorDataAccess("checklist.db");
+        var disciplineDataAccess = new DisciplineSupervisorDataAccess("checklist.db");
         var disciplineSupervisors = disciplineDataAccess.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId).Where(d => !d.IsDeleted).ToList();
 
-        var contractorRepo = new Data.ContractorRepository("checklist.db");
+        var contractorRepo = new ContractorRepository("checklist.db");
         var contractor = contractorRepo.GetContractorsByProject(SelectedProject.ProjectId).FirstOrDefault() 
-                         ?? new Models.ContractorModel { ContractorName = "-", RegistrationNumber = "-", ProjectId = SelectedProject.ProjectId };
+                         ?? new ContractorModel { ContractorName = "-", RegistrationNumber = "-", ProjectId = SelectedProject.ProjectId };
 
 
-        var managers = new List<Models.ContractorManagerModel>();
+        var managers = new List<ContractorManagerModel>();
         if (contractor.Id > 0)
         {
           managers = contractorRepo.GetDisciplineManagers(contractor.Id);
@@ -192,7 +190,7 @@ namespace Chicklist.ViewModels
 
         var viewer = new StepReportViewerWindow(tempPath)
         {
-          Owner = System.Windows.Application.Current.MainWindow,
+          Owner = Application.Current.MainWindow,
           Title = $"[총괄표 미리보기] {SelectedProject.ProjectName}"
         };
         viewer.ShowDialog();
@@ -251,7 +249,7 @@ namespace Chicklist.ViewModels
     [RelayCommand]
     private void Close()
     {
-      System.Windows.Application.Current.Shutdown();
+      Application.Current.Shutdown();
     }
 
     [RelayCommand]
@@ -259,9 +257,9 @@ namespace Chicklist.ViewModels
     {
       var infoWindow = new InfoWindow();
 
-      if (System.Windows.Application.Current.MainWindow != null)
+      if (Application.Current.MainWindow != null)
       {
-        infoWindow.Owner = System.Windows.Application.Current.MainWindow;
+        infoWindow.Owner = Application.Current.MainWindow;
       }
 
       infoWindow.ShowDialog();

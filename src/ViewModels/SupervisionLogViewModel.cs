@@ -300,7 +300,7 @@ namespace Chicklist.ViewModels
             GenerateSupervisionLogPdf(targetItems, optionWin.ShowDocNumber, optionWin.ShowPageNumber);
         }
 
-        private void GenerateSupervisionLogPdf(System.Collections.Generic.List<LogItemModel> items, bool showDocNum, bool showPageNum)
+        private void GenerateSupervisionLogPdf(List<LogItemModel> items, bool showDocNum, bool showPageNum)
         {
             try
             {
