@@ -19,7 +19,7 @@ namespace Chicklist.Data
             string dateStr = dbValue.ToString().Trim();
             if (DateTime.TryParseExact(
                     dateStr,
-                    new[] { SqliteDateFormat, SqliteDateFormat },
+                    SqliteDateFormat,
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
                     out DateTime date))

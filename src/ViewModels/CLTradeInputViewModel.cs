@@ -320,16 +320,16 @@ namespace Chicklist.ViewModels
                     return;
                 }
 
-                int lid = 0;
+                int documentSeq = 0;
                 if (Parameter != null)
                 {
                     // ✅ 신규 생성 시: Parameter에서 DocumentSeq 받기
-                    lid = Parameter.DocumentSeq;
+                    documentSeq = Parameter.DocumentSeq;
                 }
                 else if (TradeItems.Any(i => i.DocumentSeq > 0))
                 {
                     // ✅ 기존 검측 이력 수정 시: TradeItems에서 첫 번째 DocumentSeq 찾기
-                    lid = TradeItems.FirstOrDefault(i => i.DocumentSeq > 0)!.DocumentSeq;
+                    documentSeq = TradeItems.FirstOrDefault(i => i.DocumentSeq > 0)!.DocumentSeq;
                 }
 
                 // 서명 정보 업데이트
@@ -340,7 +340,7 @@ namespace Chicklist.ViewModels
                     // ✅ 개선: DocumentSeq 유효성 검사 - 0인 경우만 할당
                     if (item.DocumentSeq <= 0)
                     {
-                        item.DocumentSeq = lid;
+                        item.DocumentSeq = documentSeq;
                     }
 
                     item.FloorInfo = FloorInfo ?? "";

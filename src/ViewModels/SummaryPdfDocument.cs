@@ -130,7 +130,7 @@ namespace Chicklist.ViewModels
         /// <summary>
         /// 값 셀 스타일 (고정 높이, 패딩 없음 - 합성 셀용)
         /// </summary>
-        private static IContainer ValueStyle2(IContainer container)
+        private static IContainer CompositeValueStyle(IContainer container)
         {
             return container
                 .Border(0.5f)
@@ -240,7 +240,7 @@ namespace Chicklist.ViewModels
 
             table.Cell().RowSpan((uint)(4 + supCount)).Element(CategoryStyle).Text("감리자").SemiBold();
             table.Cell().Element(HeaderStyle).Text("감리자").SemiBold();
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(col =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(col =>
             {
                 col.Item().PaddingLeft(2).Text("성명").FontSize(8);
                 col.Item().PaddingTop(5).Row(row =>
@@ -249,7 +249,7 @@ namespace Chicklist.ViewModels
                     row.ConstantItem(40).PaddingRight(5).AlignRight().Text("(인)").FontSize(9);
                 });
             });
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(col =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(col =>
             {
                 col.Item().PaddingLeft(2).Text("자격번호").FontSize(8);
                 col.Item().PaddingTop(5).AlignCenter().Text(_supervisor?.LicenseNumber ?? "").FontSize(9);
@@ -257,12 +257,12 @@ namespace Chicklist.ViewModels
 
             // 행3: 총괄 감리 책임자(헤더 - LetterSpacing 적용), 이하 이름 | 빈 칸
             table.Cell().Element(HeaderStyle).Text("총괄 감리 책임자").SemiBold().LetterSpacing(-0.2f);
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(col =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(col =>
             {
                 col.Item().PaddingLeft(2).Text("성명").FontSize(8);
                 col.Item().PaddingTop(5).AlignCenter().Text(_supervisor?.ResponsiblePerson ?? "").FontSize(9);
             });
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Text("");
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Text("");
 
             // 행4 ~ (3 + supervisorCount): 감리자 별지(동적)
             for (int i = 0; i < supCount; i++)
@@ -271,19 +271,19 @@ namespace Chicklist.ViewModels
 
                 table.Cell().Element(HeaderStyle).Text("건축사보\n(공종별 감리 책임자)").SemiBold().LetterSpacing(-0.2f);
 
-                table.Cell().Element(ValueStyle2).Column(col =>
+                table.Cell().Element(CompositeValueStyle).Column(col =>
                 {
                     col.Item().PaddingLeft(2).Text("성명").FontSize(8);
                     col.Item().PaddingTop(5).AlignCenter().Text(ds?.SupervisorName ?? "").FontSize(9);
                 });
 
                 string? dsPeriod = ds != null ? ds.SupervisionStartDate?.ToString("yyyy.MM.dd") + " ~ " + ds.SupervisionEndDate?.ToString("yyyy.MM.dd") : "";
-                table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(col =>
+                table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(col =>
                 {
                     col.Item().PaddingLeft(2).Text("참여기간").FontSize(8);
                     col.Item().PaddingTop(5).AlignCenter().Text(dsPeriod ?? "").FontSize(9);
                 });
-                table.Cell().Element(ValueStyle2).Column(col =>
+                table.Cell().Element(CompositeValueStyle).Column(col =>
                 {
                     col.Item().PaddingLeft(2).Text("참여공종").FontSize(8);
                     col.Item().PaddingTop(5).AlignCenter().Text(ds?.DisciplineName ?? "").FontSize(9);
@@ -294,7 +294,7 @@ namespace Chicklist.ViewModels
             table.Cell().Element(HeaderStyle).Text("점검기간").SemiBold();
 
             string totalPeriod = _project?.ContractPeriodStart?.ToString("yyyy. MM. dd.") + " ~ " + _project?.ContractPeriodEnd?.ToString("yyyy. MM. dd.") ?? "";
-            table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text(totalPeriod + $" ( {_project?.ContractPeriodDaysFormatted ?? "  "} 일간)");
+            table.Cell().ColumnSpan(4).Element(CompositeValueStyle).AlignMiddle().AlignCenter().Text(totalPeriod + $" ( {_project?.ContractPeriodDaysFormatted ?? "  "} 일간)");
 
         }
 
@@ -320,7 +320,7 @@ namespace Chicklist.ViewModels
             // 행1: "시공자" 카테고리(세로 병합) | 시공자 라벨 | 성명(상호)(colspan 2)
             table.Cell().RowSpan((uint)(3 + contractorManagerCount)).Element(CategoryStyle).Text("시공자").SemiBold();
             table.Cell().Element(HeaderStyle).Text("시공자").SemiBold();
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(c =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(c =>
             {
                 c.Item().PaddingLeft(2).Text("성명(상호)").FontSize(8);
                 c.Item().PaddingTop(5).Row(row =>
@@ -331,7 +331,7 @@ namespace Chicklist.ViewModels
             });
 
             // 등록번호(colspan 2)
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(c =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(c =>
             {
                 c.Item().PaddingLeft(2).Text("등록번호").FontSize(8);
                 c.Item().PaddingTop(5).AlignCenter().Text(_contractor?.RegistrationNumber ?? "").FontSize(9);
@@ -339,12 +339,12 @@ namespace Chicklist.ViewModels
 
             // 행2: 총괄 시공 책임자
             table.Cell().Element(HeaderStyle).Text("총괄 시공 책임자").SemiBold().LetterSpacing(-0.2f);
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(c =>
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(c =>
             {
                 c.Item().PaddingLeft(2).Text("성명").FontSize(8);
                 c.Item().PaddingTop(5).AlignCenter().Text(_contractor?.ResponsiblePerson ?? "").FontSize(9);
             });
-            table.Cell().ColumnSpan(2).Element(ValueStyle2).Text("");
+            table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Text("");
 
             // 행3~: 시공 관리자 별지 (동적)
             for (int i = 0; i < contractorManagerCount; i++)
@@ -352,7 +352,7 @@ namespace Chicklist.ViewModels
                 ContractorManagerModel? manager = (i < _contractorManagers.Count) ? _contractorManagers[i] : null;
 
                 table.Cell().Element(HeaderStyle).Text("공종별\n시공 관리자").SemiBold();
-                table.Cell().Element(ValueStyle2).Column(c =>
+                table.Cell().Element(CompositeValueStyle).Column(c =>
                 {
                     c.Item().PaddingLeft(2).Text("성명").FontSize(8);
                     if (manager != null) c.Item().PaddingTop(5).AlignCenter().Text(manager.ManagerName ?? "").FontSize(9);
@@ -361,13 +361,13 @@ namespace Chicklist.ViewModels
                 string? mPeriod = manager?.ParticipationStartDate != null
                     ? manager.ParticipationStartDate?.ToString("yyyy.MM.dd") + " ~ " + manager.ParticipationEndDate?.ToString("yyyy.MM.dd")
                     : "";
-                table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(c =>
+                table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(c =>
                 {
                     c.Item().PaddingTop(5).PaddingLeft(2).Text("참여기간").FontSize(8);
                     if (!string.IsNullOrEmpty(mPeriod)) c.Item().AlignCenter().Text(mPeriod).FontSize(9);
                 });
 
-                table.Cell().Element(ValueStyle2).Column(c =>
+                table.Cell().Element(CompositeValueStyle).Column(c =>
                 {
                     c.Item().PaddingLeft(2).Text("참여공종").FontSize(8);
                     if (manager != null) c.Item().PaddingTop(5).AlignCenter().Text(manager.DisciplineName ?? "").FontSize(9);
@@ -379,11 +379,9 @@ namespace Chicklist.ViewModels
             string days = "  ";
             if (_contractor?.InspectionStartDate != null && _contractor?.InspectionEndDate != null)
             {
-                TimeSpan days1 = _contractor.InspectionEndDate.Value - _contractor.InspectionStartDate.Value;
-                int days2 = days1.Days + 1;
-                days = days2.ToString();
+                days = ((_contractor.InspectionEndDate.Value - _contractor.InspectionStartDate.Value).Days + 1).ToString();
             }
-            table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text(totalInspPeriod + $" ( {days} 일간)");
+            table.Cell().ColumnSpan(4).Element(CompositeValueStyle).AlignMiddle().AlignCenter().Text(totalInspPeriod + $" ( {days} 일간)");
         }
     }
 }

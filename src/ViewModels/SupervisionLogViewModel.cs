@@ -63,9 +63,9 @@ namespace Chicklist.ViewModels
             // 동 필터링
             LogItemsGroupedView.Filter = obj => 
             {
-                if (obj is not LogItemModel trade) return false;
+                if (obj is not LogItemModel log) return false;
                 if (string.IsNullOrEmpty(SelectedDongFilter) || SelectedDongFilter == "전체보기") return true;
-                return trade.BuildingName == SelectedDongFilter;
+                return log.BuildingName == SelectedDongFilter;
             };
 
             LogItemsGroupedView.GroupDescriptions.Clear();
@@ -165,15 +165,14 @@ namespace Chicklist.ViewModels
             var selectedGroups = win.SelectedGroups ?? new List<TradeGroupModel>();
             string uiDateStr = win.SelectedDate.ToString("yyyy-MM-dd");
 
-            if (selectedGroups.Any() && selectedGroups.Select(x => x.IssuedDate).Where(d => d != uiDateStr).Distinct().ToList() is var originalDates && originalDates.Any()) 
+            if (selectedGroups.Any(x => x.IssuedDate != uiDateStr))
             {
                 var dateDialog = new LogDateSelectDialog { Owner = GetActiveWindow() };
                 if (dateDialog.ShowDialog() != true) return;
 
                 if (dateDialog.Result == LogDateSelectDialog.SelectionResult.Split)
                 {
-                    var pileGroups = selectedGroups.ToList();
-                    foreach (var dateGroup in pileGroups.GroupBy(g => g.IssuedDate))
+                    foreach (var dateGroup in selectedGroups.GroupBy(g => g.IssuedDate))
                     {
                         ExecuteLogGeneration(dateGroup.Key, dateGroup.ToList());
                     }
