@@ -13,7 +13,7 @@ namespace Chicklist
             InitializeComponent();
         }
 
-        // 1. 이미 선택된 행을 다시 클릭 시 선택 해제 로직
+        // 이미 선택된 행을 다시 클릭 시 선택 해제 로직
         private void ProjectList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             var dataGrid = sender as DataGrid;

@@ -13,7 +13,7 @@ namespace Chicklist
             InitializeComponent();
         }
 
-        // 2. 달력 날짜 선택 시 뷰모델에 값 전달 (XAML의 SelectedDatesChanged 이벤트와 연결됨)
+        // 달력 날짜 선택 시 뷰모델에 값 전달 (XAML의 SelectedDatesChanged 이벤트와 연결됨)
         private void Calendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
             if (this.DataContext is StepSelectViewModel vm)

@@ -347,7 +347,7 @@ namespace Chicklist.Data
         }
 
         /// <summary>
-        /// 프로젝트 리스트 로드 (IsDeleted=0인 것만 2.2 화면의 전체 요약 필드만 로드 - 리스트 표시용)
+        /// 프로젝트 리스트 로드 (IsDeleted=0인 것만, 전체 요약 필드만 로드 - 리스트 표시용)
         /// </summary>
         public ObservableCollection<ProjectModel> LoadProjectList()
         {
@@ -503,7 +503,9 @@ namespace Chicklist.Data
             }
         }
 
-        #region 감리원(SupervisorsModel) 관리 로직 (ProjectRepository로 통합)
+        #endregion
+
+        #region 감리원(SupervisorsModel) 관리 로직
 
         /// <summary>
         /// 프로젝트별 주 감리원 정보 로드 (SupervisorDataAccess 호출)
@@ -547,6 +549,4 @@ namespace Chicklist.Data
 
         #endregion
     }
-
-    #endregion
 }

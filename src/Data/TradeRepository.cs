@@ -34,13 +34,13 @@ namespace Chicklist.Data
                 wt.WorkType, cc.ContentCategoryName, m.MainDisciplineName,             -- 13~15
                 t.StandardReference, sd.SubDisciplineName,                             -- 16~17
                 
-                -- ✅ 서명부용 가변 데이터 (점검 시점마다 저장된 담당자)
+                -- 서명부용 가변 데이터 (점검 시점마다 저장된 담당자)
                 t.ContractorInspectionDate, -- 18
                 t.SupervisorInspectionDate, -- 19
                 t.DisciplineManagerName,    -- 20 (공종별 시공 관리자)
                 t.DisciplineSupervisorName, -- 21 (건축사보)
 
-                -- ✅ 프로젝트 총괄 고정 데이터 (서브쿼리 사용)
+                -- 프로젝트 총괄 고정 데이터 (서브쿼리 사용)
                 (SELECT ResponsiblePerson FROM Contractors 
                  WHERE ProjectId = @ProjectId AND IsDeleted = 0 
                  ORDER BY Id LIMIT 1) AS TotalContractor,           -- 22
@@ -253,12 +253,12 @@ WHERE t.ProjectId = @pId
     SELECT 
         ci.ItemId, wt.WorkType, cc.ContentCategoryName, ci.ReviewDetail, m.MainDisciplineName, 
         ci.WorkTypeId, ci.MainDisciplineId, ci.DisciplineId, ci.SubDisciplineId, ci.SupervisionTypeId,
-        sd.SubDisciplineName -- [추가]
+        sd.SubDisciplineName
     FROM ChecklistItemTrade ci
     LEFT JOIN MainDiscipline m ON ci.MainDisciplineId = m.MainDisciplineId
     LEFT JOIN WorkType wt ON ci.WorkTypeId = wt.Id
     LEFT JOIN ContentCategory cc ON ci.ContentCategoryId = cc.ContentCategoryId
-    LEFT JOIN SubDiscipline sd ON ci.SubDisciplineId = sd.SubDisciplineId -- [JOIN 추가]
+    LEFT JOIN SubDiscipline sd ON ci.SubDisciplineId = sd.SubDisciplineId
     WHERE ci.SupervisionTypeId = @SupervisionTypeId 
       AND ci.DisciplineId = @DisciplineId
       AND (@SubDisciplineId IS NULL OR ci.SubDisciplineId = @SubDisciplineId) 
@@ -382,8 +382,8 @@ WHERE t.ProjectId = @pId
                 ContractorInspectionDate, SupervisorInspectionDate, 
                 DisciplineManagerName, DisciplineSupervisorName,
                 IsDeleted, 
-                CreatedDate, -- [수정] 생성일 컬럼 유지
-                ModifiedDate -- [수정] 초기 수정일 컬럼 유지
+                CreatedDate, -- 생성일 컬럼 유지
+                ModifiedDate -- 초기 수정일 컬럼 유지
             ) VALUES (
                 @ProjectId, @DongId, @ItemId, @IssuedDate, @FloorInfo, @Location, 
                 '공종', @Status, @Remark, @DocNum, 
@@ -413,7 +413,7 @@ WHERE t.ProjectId = @pId
                 SupervisorInspectionDate=@SupervisorDate,
                 DisciplineManagerName=@ManagerName,       
                 DisciplineSupervisorName=@AssistantName,
-                ModifiedDate=@Today -- [수정] 수정일 갱신 (Short Date)
+                ModifiedDate=@Today -- 수정일 갱신 (Short Date)
             WHERE CLTradeId=@CLTradeId";
 
                 using (var cmd = new SqliteCommand(sql, conn))
@@ -782,14 +782,14 @@ WHERE t.ProjectId = @pId
                     {
                         int logId = GetExistingLogId(conn, transaction, projectId, manualDate);
 
-                        // 2. 로그가 없다면 새로 생성
+                        // 로그가 없다면 새로 생성
                         if (logId <= 0)
                         {
                             int targetDongId = selectedGroups?.FirstOrDefault()?.DongId ?? 0;
                             logId = EnsureSupervisionLog(conn, transaction, projectId, manualDate, targetDongId, docSeq, docNumber);
                         }
 
-                        // 3. 선택된 공종들을 로그에 매핑
+                        // 선택된 공종들을 로그에 매핑
                         if (selectedGroups != null && selectedGroups.Any())
                         {
                             foreach (var group in selectedGroups)
@@ -1260,7 +1260,7 @@ WHERE ci.SupervisionTypeId = @svId
         IFNULL(cit.ReviewDetail, '') as CheckResult,
         t.CLTradeId,
         IFNULL(w.WorkType, '') as WorkType,
-        t.DongId  -- ✅ CLTrade 테이블의 동 ID 추가
+        t.DongId  -- CLTrade 테이블의 동 ID
     FROM SupervisionLogCLTrade slct
     JOIN CLTrade t ON slct.CLTradeId = t.CLTradeId
     LEFT JOIN Discipline d ON t.DisciplineId = d.DisciplineId
@@ -1286,7 +1286,7 @@ WHERE ci.SupervisionTypeId = @svId
                                 CheckResult = !reader.IsDBNull(2) ? reader.GetString(2) : "",
                                 CLTradeId = reader.GetInt32(3),
                                 WorkType = !reader.IsDBNull(4) ? reader.GetString(4) : "",
-                                DongId = reader.IsDBNull(5) ? 0 : reader.GetInt32(5) // ✅ 실제 CLTrade.DongId
+                                DongId = reader.IsDBNull(5) ? 0 : reader.GetInt32(5) // 실제 CLTrade.DongId
                             });
                         }
                     }
@@ -1447,7 +1447,7 @@ SELECT
     IFNULL((SELECT GROUP_CONCAT(sd.SubDisciplineName, ', ') FROM DistinctSubDisciplines sd WHERE sd.LogId = sl.LogId), '') AS SubDisciplineNames,
     IFNULL(loc.Floors, '') AS FloorInfo,
     IFNULL(loc.Locations, '') AS Location,
-    sl.DongId  -- ✅ 11번째 컬럼으로 DongId 추가
+    sl.DongId  -- 컬럼 11
 FROM SupervisionLog sl
 LEFT JOIN LogLocationInfo loc ON sl.LogId = loc.LogId 
 WHERE sl.ProjectId = @ProjectId AND sl.IsDeleted = 0
@@ -1469,8 +1469,8 @@ ORDER BY sl.IssuedDate DESC;";
                                 IssueAndAction = reader.IsDBNull(4) ? "" : reader.GetString(4),
                                 DocumentNumber = reader.IsDBNull(5) ? "" : reader.GetString(5),
                                 DocumentSeq = reader.IsDBNull(6) ? 0 : reader.GetInt32(6),
-                                DisciplineName = reader.IsDBNull(7) ? "" : reader.GetString(7),      // ✅ 매핑된 데이터 기반
-                                SubDisciplineName = reader.IsDBNull(8) ? "" : reader.GetString(8),   // ✅ 매핑된 데이터 기반
+                                DisciplineName = reader.IsDBNull(7) ? "" : reader.GetString(7),      // 매핑된 데이터 기반
+                                SubDisciplineName = reader.IsDBNull(8) ? "" : reader.GetString(8),   // 매핑된 데이터 기반
                                 FloorInfo = reader.IsDBNull(9) ? "" : reader.GetString(9),
                                 Location = reader.IsDBNull(10) ? "" : reader.GetString(10),
                                 DongId = reader.IsDBNull(11) ? 0 : reader.GetInt32(11)

@@ -32,7 +32,7 @@ namespace Chicklist.ViewModels
         [ObservableProperty] private string _location;
         [ObservableProperty] private int _subDisciplineId;
 
-        // 신규 추가: 공종 및 세부공종명 표시용 프로퍼티
+        // 공종 및 세부공종명 표시용 프로퍼티
         [ObservableProperty] private string _selectedDisciplineName;
         [ObservableProperty] private string _subDisciplineName;
 
@@ -93,7 +93,7 @@ namespace Chicklist.ViewModels
                 SelectedDisciplineName = first.DisciplineName;
                 SupervisionType = _repo.GetSupervisionTypeName(first.SupervisionTypeId);
 
-                // ✅ 기존 날짜 정보 유지 (DB에 저장된 날짜가 있을 때만 대체)
+                // 기존 날짜 정보 유지 (DB에 저장된 날짜가 있을 때만 대체)
                 if (DateTime.TryParse(first.IssuedDate, out var issued))
                     IssuedDate = issued;
 
@@ -323,12 +323,12 @@ namespace Chicklist.ViewModels
                 int documentSeq = 0;
                 if (Parameter != null)
                 {
-                    // ✅ 신규 생성 시: Parameter에서 DocumentSeq 받기
+                    // 신규 생성 시: Parameter에서 DocumentSeq 받기
                     documentSeq = Parameter.DocumentSeq;
                 }
                 else if (TradeItems.Any(i => i.DocumentSeq > 0))
                 {
-                    // ✅ 기존 검측 이력 수정 시: TradeItems에서 첫 번째 DocumentSeq 찾기
+                    // 기존 검측 이력 수정 시: TradeItems에서 첫 번째 DocumentSeq 찾기
                     documentSeq = TradeItems.FirstOrDefault(i => i.DocumentSeq > 0)!.DocumentSeq;
                 }
 
@@ -337,7 +337,7 @@ namespace Chicklist.ViewModels
                 {
                     item.DocumentNumber = DocumentNumber ?? "";
 
-                    // ✅ 개선: DocumentSeq 유효성 검사 - 0인 경우만 할당
+                    // DocumentSeq 유효성 검사 - 0인 경우만 할당
                     if (item.DocumentSeq <= 0)
                     {
                         item.DocumentSeq = documentSeq;

@@ -30,7 +30,7 @@ namespace Chicklist.ViewModels
             {
                 var setup = await Task.Run(() => _repo.LoadSetup()) ?? new SetupModel();
 
-                _currentSetup = setup; // ✅ 기존 객체 유지
+                _currentSetup = setup; // 기존 객체 유지
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -73,7 +73,7 @@ namespace Chicklist.ViewModels
         [ObservableProperty] private string _documentNumberPrefix = "";
         [ObservableProperty] private string _signFileName = "";
 
-        private SetupModel _currentSetup = new(); // ✅ 초기값 보장
+        private SetupModel _currentSetup = new(); // 초기값 보장
 
         partial void OnUseDocumentNumberChanged(bool value)
         {
@@ -125,7 +125,7 @@ namespace Chicklist.ViewModels
                     _currentSetup.SignatureImageUpdatedAt = DateTime.Now;
                 }
 
-                // ✅ DB는 Task.Run으로 비동기 실행
+                // DB는 Task.Run으로 비동기 실행
                 await Task.Run(() => _repo.SaveSetup(_currentSetup));
 
                 CustomMessageBox.Show("설정이 저장되었습니다.", "저장 완료", CustomMessageBox.MessageBoxType.Info);

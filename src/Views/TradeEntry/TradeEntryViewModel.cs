@@ -22,7 +22,7 @@ namespace Chicklist.ViewModels
         [ObservableProperty]
         private string _title;
 
-        // 📅 변수 추가: 기본값으로 오늘 날짜 할당
+        // 기본값으로 오늘 날짜 할당
         [ObservableProperty]
         private DateTime _checkDate = DateTime.Now;
 
@@ -59,7 +59,7 @@ namespace Chicklist.ViewModels
             LoadInitialData();
         }
 
-        // ✨ 수정 모드 생성자: 기존 항목의 값을 기본으로 세팅
+        // 수정 모드 생성자: 기존 항목의 값을 기본으로 세팅
         public TradeEntryViewModel(ProjectModel project, TradeItemModel item) : this(project)
         {
             _originalItem = item;
@@ -91,7 +91,7 @@ namespace Chicklist.ViewModels
                 BuildingList = new ObservableCollection<DongInfoModel>(_repo.GetDongsByProjectId(_project.ProjectId));
 
 
-                // 2. [변경점] 내 프로젝트에서 실제 사용 중인(자식 ID 쌍) 리스트만 따로 가져옴
+                // 2. 내 프로젝트에서 실제 사용 중인(자식 ID 쌍) 리스트만 따로 가져옴
                 var existingTradesInfo = _repo.GetTradeItemsByProjectId(_project.ProjectId)
                     .Select(t => new { ParentId = t.DisciplineId, ChildId = t.SubDisciplineId })
                     .Distinct()
@@ -113,7 +113,7 @@ namespace Chicklist.ViewModels
                             {
                                 sub.Level = 2; // 소
 
-                                // [핵심 수정] DB 테이블을 뒤지는게 아니라, 
+                                // DB 테이블을 뒤지는게 아니라, 
                                 // 내 프로젝트 실제 공종 리스트(existingTradesInfo)에 이 '소분류'가 포함되어 있는지 확인
                                 bool isUsed = existingTradesInfo.Any(t => t.ChildId == sub.Id);
                                 sub.Count = isUsed ? 1 : 0;
@@ -210,7 +210,7 @@ namespace Chicklist.ViewModels
                 return;
             }
 
-            // 2. 층 선택 확인
+            // 층 선택 확인
             if (string.IsNullOrWhiteSpace(SelectedFloor))
             {
                 CustomMessageBox.Show("층 정보를 선택해주세요.",
@@ -232,7 +232,7 @@ namespace Chicklist.ViewModels
             }
 
 
-            // 2. [추가] 문서 번호 생성 로직 (Setting 값 참조)
+            // 문서 번호 생성 로직 (Setting 값 참조)
             string generatedDocNumber = "";
             int currentSeq = 0;
             var setting = new SetupRepository("checklist.db").LoadSetup();
@@ -256,7 +256,7 @@ namespace Chicklist.ViewModels
             // 전체 트리의 최상위(Root) 항목들의 이름 리스트
             var allRootNames = TradeTreeItems.Select(x => x.Name).ToList();
 
-            // 3. 최종 공종/소공종 분리 처리
+            // 최종 공종/소공종 분리 처리
             foreach (var item in finalSelectedLeaves)
             {
                 if (allRootNames.Contains(item.ParentName))
@@ -274,7 +274,7 @@ namespace Chicklist.ViewModels
                     item.FinalSubDiscipline = item.Name;
                 }
             }
-            // 3. 팝업에 생성된 번호 전달
+            // 팝업에 생성된 번호 전달
             var inputWindow = new CLTradeInput(new TradeInputParameter()
             {
                 Project = this._project,
@@ -284,11 +284,11 @@ namespace Chicklist.ViewModels
                 LocationDetail = this.LocationDetail,
                 SelectedTrades = finalSelectedLeaves, // 자식 노드들만 전달
                 OriginalItem = _originalItem,
-                // [수정] 중복 제거된 리스트로 전달
+                // 중복 제거된 리스트로 전달
                 SelectedDisciplineNames = finalSelectedLeaves.Select(x => x.FinalDiscipline).Distinct().ToList(),
                 SelectedSubDisciplineNames = finalSelectedLeaves.Select(x => x.FinalSubDiscipline).Distinct().ToList(),
-                DocumentNumber = generatedDocNumber, // [추가] 생성된 번호
-                DocumentSeq = currentSeq // [추가] 시퀀스
+                DocumentNumber = generatedDocNumber, // 생성된 번호
+                DocumentSeq = currentSeq // 시퀀스
             });
 
             // 부모 창을 설정해주면 팝업이 메인 창의 정중앙에 뜹니다.
