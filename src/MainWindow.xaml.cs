@@ -1,6 +1,6 @@
 using System.Windows;
-using System.Windows.Controls; // DataGrid, DataGridRow 등을 위해 추가
-using System.Windows.Input;    // MouseButtonEventArgs 등을 위해 추가
+using System.Windows.Controls;
+using System.Windows.Input;
 using Chicklist.ViewModels;
 using Chicklist.Models;
 

@@ -64,7 +64,7 @@ namespace Chicklist.Data
                 conn.Open();
 
                 using var cmd = conn.CreateCommand();
-                cmd .CommandText = @"
+                cmd.CommandText = @"
 SELECT 
     CIS.ItemId,
     CIS.ReviewDetail,

@@ -117,7 +117,7 @@ namespace Chicklist.Data
                     return project.ProjectId;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // ViewModel에서 처리하도록 예외 재전송
                 throw;
@@ -220,7 +220,7 @@ namespace Chicklist.Data
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // ViewModel에서 처리하도록 예외 재전송
                 throw;
@@ -267,7 +267,7 @@ namespace Chicklist.Data
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw; // ViewModel에서 처리
             }
@@ -340,7 +340,7 @@ namespace Chicklist.Data
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw; // ViewModel에서 처리
             }
@@ -410,7 +410,7 @@ namespace Chicklist.Data
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -453,7 +453,7 @@ namespace Chicklist.Data
                 {
                     throw new Exception("감리구분 목록 로드 중 DB 오류 발생: " + ex.Message);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     throw;
                 }

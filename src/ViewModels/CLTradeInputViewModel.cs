@@ -247,7 +247,7 @@ namespace Chicklist.ViewModels
             int discId = (_disciplineId > 0) ? _disciplineId : _repo.GetDisciplineIdByName(SelectedDisciplineName);
 
             var subTrade = Parameter.SelectedTrades.FirstOrDefault(t => t.Id > 0 && t.Name != SelectedDisciplineName) ?? Parameter.SelectedTrades.First();
-            int? subId = (subTrade.Id > 0 && subTrade.Name != SelectedDisciplineName) ? subTrade.Id : (int?)null;
+            int? subId = (subTrade.Id > 0 && subTrade.Name != SelectedDisciplineName) ? subTrade.Id : null;
 
             var masters = _repo.GetChecklistItems(_supervisionTypeId, discId, subId);
             if (masters != null)
