@@ -115,10 +115,10 @@ ORDER BY CIS.ItemId;";
             return LoadStringList("SupervisionType", "SupervisionType");
         }
 
-        // 3. StageName 불러오기 (Stage 대신)
+        // 3. StageName 불러오기
         public List<string> LoadStageNames()
         {
-            return LoadStringList("StageName", "StageName"); // <-- 여기서 StageName 테이블 진짜 문자열 가져오기
+            return LoadStringList("StageName", "StageName");
         }
 
         // 4. WorkType 불러오기

@@ -179,7 +179,7 @@ namespace Chicklist.ViewModels
             {
                 // 옥상 추가
                 FloorList.Add("R");
-                // pH 추가
+                // PH 추가
                 FloorList.Add("PH");
 
             }
