@@ -105,6 +105,7 @@ ORDER BY CIS.ItemId;";
             catch (Exception ex)
             {
                 Debug.WriteLine("[LoadStepItems ERROR] " + ex.Message);
+                throw;
             }
 
             return items;
@@ -167,6 +168,7 @@ ORDER BY CIS.ItemId;";
             catch (Exception ex)
             {
                 Debug.WriteLine($"[LoadStringList ERROR] {tableName}: {ex.Message}");
+                throw;
             }
             return list;
         }
@@ -299,6 +301,7 @@ ORDER BY CIT.ItemId;";
             catch (Exception ex)
             {
                 Debug.WriteLine("[LoadTradeItems ERROR] " + ex.Message);
+                throw;
             }
             return items;
         }
@@ -329,6 +332,7 @@ ORDER BY CIT.ItemId;";
             catch (Exception ex)
             {
                 Debug.WriteLine($"[DB 오류] LoadWeatherInfo: {ex.Message}");
+                throw;
             }
 
             return list;
@@ -482,6 +486,7 @@ WHERE ItemId = @itemId;";
                     catch (Exception ex)
                     {
                         Debug.WriteLine($"[ERROR 삭제 저장] WeatherId={item.WeatherId} ex={ex.Message}");
+                        throw;
                     }
                     continue;
                 }
@@ -538,7 +543,7 @@ WHERE ItemId = @itemId;";
             catch (Exception ex)
             {
                 Debug.WriteLine($"[LoadIdByName ERROR] {table}.{column} : {ex.Message}");
-                return 0;
+                throw;
             }
         }
     }

@@ -472,6 +472,7 @@ WHERE t.ProjectId = @pId
 
                 using (var transaction = conn.BeginTransaction())
                 {
+                    var inserted = new List<TradeItemModel>();
                     try
                     {
                         foreach (var item in items)
@@ -534,7 +535,7 @@ WHERE t.ProjectId = @pId
                                 cmd.Parameters.AddWithValue("@AssistantName", item.AssistantName ?? "");
 
                                 if (item.CLTradeId > 0) cmd.ExecuteNonQuery();
-                                else item.CLTradeId = Convert.ToInt32(cmd.ExecuteScalar());
+                                else { item.CLTradeId = Convert.ToInt32(cmd.ExecuteScalar()); inserted.Add(item); }
                             }
                         }
 
@@ -578,6 +579,8 @@ WHERE t.ProjectId = @pId
                     catch (Exception)
                     {
                         transaction.Rollback();
+                        // 되돌린 행의 ID를 지워 다시 저장할 때 새로 추가되게 함
+                        inserted.ForEach(i => i.CLTradeId = null);
                         return false;
                     }
                 }
@@ -764,7 +767,7 @@ WHERE t.ProjectId = @pId
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { throw; } // ViewModel에서 처리
             }
             return list;
         }
@@ -1528,8 +1531,7 @@ ORDER BY sl.IssuedDate DESC;";
             }
             catch (Exception)
             {
-
-                return 0;
+                throw; // 0을 돌려주면 문서번호가 중복됨
             }
         }
         public int GetMaxLogDocumentSeq(int projectId)

@@ -155,7 +155,11 @@ namespace Chicklist.ViewModels
         [RelayCommand]
         private void AddLog()
         {
-            var win = new LogSourceSelectWindow(_repo.GetUnmappedTradeGroups(_currentProject.ProjectId), _repo, _currentProject.ProjectId)
+            List<TradeGroupModel> unmappedGroups;
+            try { unmappedGroups = _repo.GetUnmappedTradeGroups(_currentProject.ProjectId); }
+            catch (Exception ex) { CustomMessageBox.Show($"목록 로드 오류: {ex.Message}", "오류", CustomMessageBox.MessageBoxType.Info); return; }
+
+            var win = new LogSourceSelectWindow(unmappedGroups, _repo, _currentProject.ProjectId)
             {
                 Owner = GetActiveWindow()
             };

@@ -41,6 +41,15 @@ public class ItemManagerTests
         vm.DeleteTradeItemCommand.Execute(null);
         vm.SaveAll();
         Assert.All(new TradeRepository("checklist.db").GetTradeTreeMastersWithCount(0), t => Assert.Empty(t.SubItems));
+
+        // 이름→ID 조회나 목록 읽기가 실패하면 0 이나 빈 목록으로 넘어가지 않고 오류로 멈춤
+        TestDb.Exec("ALTER TABLE WorkType RENAME TO WorkTypeOld");
+        vm.AddTradeItemCommand.Execute(null);
+        vm.SelectedTradeItem!.WorkTypeName = "기본업무";
+        Assert.ThrowsAny<Exception>(() => vm.SaveAll());
+        Assert.ThrowsAny<Exception>(() => db.LoadStepItems());
+        TestDb.Exec("ALTER TABLE WorkTypeOld RENAME TO WorkType");
+        Assert.Empty(db.LoadTradeItems());
     }
 
     [Fact]
@@ -102,5 +111,14 @@ public class ItemManagerTests
         vm.SaveAll();
         Assert.Equal(new[] { "맑음", "흐림", "눈", "Fog" }, repo.GetWeatherList());
         Assert.Equal(4, db.LoadWeatherInfo().Count);
+
+        // 삭제가 실패하면 저장 전체가 되돌려짐 (함께 추가한 날씨도 기록되지 않음)
+        TestDb.Exec("CREATE TRIGGER KeepWeather BEFORE DELETE ON WeatherInfo BEGIN SELECT RAISE(ABORT, 'locked'); END");
+        vm.SelectedWeather = vm.WeatherItems.Single(w => w.SkyCondition == "눈");
+        vm.DeleteWeatherCommand.Execute(null);
+        vm.AddWeatherCommand.Execute(null);
+        vm.SelectedWeather!.SkyCondition = "Mist";
+        Assert.ThrowsAny<Exception>(() => vm.SaveAll());
+        Assert.Equal(new[] { "맑음", "흐림", "눈", "Fog" }, repo.GetWeatherList());
     }
 }

@@ -113,4 +113,26 @@ public class TradeTests
         Assert.Equal("ABC-공종-002", vm.Sheets[0][0].DocumentNumber);
         Assert.Equal(2, repo.GetMaxDocumentSeq(project.ProjectId));
     }
+
+    [Fact]
+    public void Failed_save_forgets_rolled_back_ids_and_read_errors_are_not_hidden()
+    {
+        var (project, dongId) = Seed();
+        var repo = new TradeRepository("checklist.db");
+        var rows = new[] { 1, 2 }.Select(id => new TradeItemModel { ProjectId = project.ProjectId, DongId = dongId, ItemId = id, DisciplineId = 1,
+            SubDisciplineId = 1, IssuedDate = "2025-03-04", ResultStatus = 1, DocumentSeq = 1 }).ToList();
+
+        // 감리일지 연결이 실패하면 전체가 되돌려지고, 다시 저장하면 행이 새로 추가됨
+        TestDb.Exec("CREATE TRIGGER FailLink BEFORE INSERT ON SupervisionLogCLTrade BEGIN SELECT RAISE(ABORT, 'locked'); END");
+        Assert.False(repo.SaveTradeWithLogTransaction(rows, true));
+        Assert.All(rows, r => Assert.Null(r.CLTradeId));
+        TestDb.Exec("DROP TRIGGER FailLink");
+        Assert.True(repo.SaveTradeWithLogTransaction(rows, true));
+        Assert.Equal(2, repo.GetTradeItemsByProjectId(project.ProjectId).Count);
+
+        // 읽기 오류는 0 이나 빈 목록이 아니라 오류로 전달 (문서번호 중복, 빠진 일지 대상 방지)
+        TestDb.Exec("ALTER TABLE CLTrade RENAME TO CLTradeOld");
+        Assert.ThrowsAny<Exception>(() => repo.GetMaxDocumentSeq(project.ProjectId));
+        Assert.ThrowsAny<Exception>(() => repo.GetUnmappedTradeGroups(project.ProjectId));
+    }
 }
