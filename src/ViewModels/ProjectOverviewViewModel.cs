@@ -76,7 +76,8 @@ namespace Chicklist.ViewModels
             }
             catch (Exception ex)
             {
-                RequestMessage?.Invoke($"프로젝트 로드 중 오류 발생: {ex.Message}");
+                // 창이 열리기 전(이벤트 구독 전)에 불리므로 직접 알림
+                CustomMessageBox.Show($"프로젝트 로드 중 오류 발생: {ex.Message}", "오류", CustomMessageBox.MessageBoxType.Warning);
             }
         }
 
@@ -89,7 +90,8 @@ namespace Chicklist.ViewModels
             }
             catch (Exception ex)
             {
-                RequestMessage?.Invoke($"감리구분 로드 오류: {ex.Message}");
+                // 생성자에서 불리므로(이벤트 구독 전) 직접 알림
+                CustomMessageBox.Show($"감리구분 로드 오류: {ex.Message}", "오류", CustomMessageBox.MessageBoxType.Warning);
             }
         }
 

@@ -238,7 +238,7 @@ namespace Chicklist.ViewModels
             // 행2: 카테고리(세로 병합) | 감리자(헤더) | 성명 | 자격번호
             int supCount = Math.Max(_disciplineSupervisors.Count, 3);
 
-            table.Cell().RowSpan((uint)(4 + supCount)).Element(CategoryStyle).Text("감리자").SemiBold();
+            table.Cell().RowSpan((uint)(3 + supCount)).Element(CategoryStyle).Text("감리자").SemiBold();
             table.Cell().Element(HeaderStyle).Text("감리자").SemiBold();
             table.Cell().ColumnSpan(2).Element(CompositeValueStyle).Column(col =>
             {
@@ -293,7 +293,7 @@ namespace Chicklist.ViewModels
             // 점검기간 행
             table.Cell().Element(HeaderStyle).Text("점검기간").SemiBold();
 
-            string totalPeriod = _project?.ContractPeriodStart?.ToString("yyyy. MM. dd.") + " ~ " + _project?.ContractPeriodEnd?.ToString("yyyy. MM. dd.") ?? "";
+            string totalPeriod = _project?.ContractPeriodStart != null ? _project.ContractPeriodStart?.ToString("yyyy. MM. dd.") + " ~ " + _project?.ContractPeriodEnd?.ToString("yyyy. MM. dd.") : "";
             table.Cell().ColumnSpan(4).Element(CompositeValueStyle).AlignMiddle().AlignCenter().Text(totalPeriod + $" ( {_project?.ContractPeriodDaysFormatted ?? "  "} 일간)");
 
         }

@@ -92,7 +92,10 @@ namespace Chicklist.ViewModels
                     WeatherList.Add(item);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                CustomMessageBox.Show($"날씨 목록 로드 오류: {ex.Message}", "오류", CustomMessageBox.MessageBoxType.Info);
+            }
         }
 
         private void LoadSupervisionLogs()

@@ -39,6 +39,8 @@ public class SummaryReportTests
         var (pages, text) = Print(pid);
         Assert.Equal(1, pages);
         Assert.All(new[] { "Tower", "( 100", "1 / 1" }, s => Assert.Contains(s, text));
+        // 계약 기간이 없으면 점검기간 칸은 비어 있음 (물결표만 남지 않음)
+        Assert.DoesNotContain(" ~  (", Print(repo.SaveProject(new ProjectModel { ProjectName = "Bare" })).Item2);
 
         repo.SaveMainSupervisor(new SupervisorsModel { SupervisorName = "Kim", LicenseNumber = "L-1", ResponsiblePerson = "Lee" }, pid);
         repo.SaveAllDisciplineSupervisors(new List<DisciplineSupervisorModel> {

@@ -132,8 +132,9 @@ namespace Chicklist.ViewModels
 
                 TradeTreeItems = new ObservableCollection<TradeTreeItem>(trees);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CustomMessageBox.Show($"동/공종 목록 로드 오류: {ex.Message}", "오류", CustomMessageBox.MessageBoxType.Warning);
             }
         }
 
